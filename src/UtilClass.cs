@@ -1,0 +1,57 @@
+namespace Serialization
+{
+    class UtilClass
+    {
+        /// <summary>
+        /// Compiled together with generated serializers to give them the length-prefix helpers.
+        /// </summary>
+        public const string CLASS = @"
+using System.IO;
+using System;
+public static class Util
+{
+    public const string NULL_ENCODING_NAME = ""null"";
+    public const int THREE_BYTES_ENCODED = 16384;
+    public const int TWO_BYTES_ENCODED = 128;
+
+    public static int Get7BitEncodedSize(int length)
+    {
+        if (length >= THREE_BYTES_ENCODED)
+            return 3;
+        if (length >= TWO_BYTES_ENCODED)
+            return 2;
+        return 1;
+    }
+
+    public static byte[] Get7BitEncodedFromInt(int value)
+    {
+        uint num;
+        byte[] buffer = new byte[Get7BitEncodedSize(value)];
+        int index = 0;
+        for (num = (uint)value; num >= 128u; num >>= 7)
+        {
+            buffer[index++] = ((byte)(num | 128u));
+        }
+        buffer[index++] = ((byte)num);
+        return buffer;
+    }
+
+    public static int Read7BitEncodedInt(this BinaryReader br)
+    {
+        int num = 0;
+        int num2 = 0;
+        while (num2 != 35)
+        {
+            byte b = br.ReadByte();
+            num |= (int)(b & 127) << num2;
+            num2 += 7;
+            if ((b & 128) == 0)
+            {
+                return num;
+            }
+        }
+        throw new FormatException(""Can not read 7 Bit encoded int near offset "" + br.BaseStream.Position);
+    }
+}";
+    }
+}
