@@ -78,9 +78,8 @@ namespace Serialization.Cache.Mapping
                         default:
                             elementAttribute.DynamicLength = false;
                             // Any other type takes its marshalled size as a fixed width, e.g. 4
-                            // for int; Marshal.SizeOf throws for types it cannot size, such as
-                            // enums.
-                            elementAttribute.FixedLength = Marshal.SizeOf(property.PropertyType);
+                            // for int; an enum takes the size of its underlying type.
+                            elementAttribute.FixedLength = Marshal.SizeOf(property.PropertyType.IsEnum ? Enum.GetUnderlyingType(property.PropertyType) : property.PropertyType);
                             break;
                     }
 
