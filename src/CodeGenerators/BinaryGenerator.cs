@@ -117,9 +117,10 @@ namespace Serialization.CodeGenerators
                 m_Code.Invoke("bw.Write", property.ValueDotName);
             }
 
-            // GetBuffer returns the whole internal array, which may be longer than the bytes
-            // written.
-            m_Code.Text("return ((MemoryStream)bw.BaseStream).GetBuffer();");
+            // The record ends where the last slot ends, so a trailing fixed slot keeps its zero
+            // padding and nothing of the stream's spare capacity follows it.
+            m_Code.Invoke("bw.BaseStream.SetLength", "bw.BaseStream.Position");
+            m_Code.Text("return ((MemoryStream)bw.BaseStream).ToArray();");
             m_Code.CloseBracket();
         }
 
