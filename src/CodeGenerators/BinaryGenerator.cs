@@ -165,8 +165,8 @@ namespace Serialization.CodeGenerators
 
                 if (property.IsString)
                 {
-                    // Fixed-width strings keep any zero padding from the slot as characters.
-                    m_Code.Assignement(property.ValueDotName, string.Format("encoding.GetString(br.ReadBytes({0}))", property.FixedLength));
+                    // The zero padding of a short string's slot is dropped.
+                    m_Code.Assignement(property.ValueDotName, string.Format("encoding.GetString(br.ReadBytes({0})).TrimEnd('\\0')", property.FixedLength));
                     continue;
                 }
 
