@@ -11,11 +11,17 @@ using System;
 public static class Util
 {
     public const string NULL_ENCODING_NAME = ""null"";
+    public const int FIVE_BYTES_ENCODED = 268435456;
+    public const int FOUR_BYTES_ENCODED = 2097152;
     public const int THREE_BYTES_ENCODED = 16384;
     public const int TWO_BYTES_ENCODED = 128;
 
     public static int Get7BitEncodedSize(int length)
     {
+        if (length >= FIVE_BYTES_ENCODED)
+            return 5;
+        if (length >= FOUR_BYTES_ENCODED)
+            return 4;
         if (length >= THREE_BYTES_ENCODED)
             return 3;
         if (length >= TWO_BYTES_ENCODED)
