@@ -47,7 +47,7 @@ namespace Serialization.CodeGenerators
                 if (property.IsString && !property.HasCustomSerializer)
                     m_Code.Assignement("byte[] " + property.TempName1, string.Format("encoding.GetBytes({0})", property.ValueDotName));
 
-                if (property.IsArray)
+                if (property.IsArray && !property.HasCustomSerializer)
                     m_Code.Assignement("byte[] " + property.TempName1, property.ValueDotName);
 
                 if (property.HasCustomSerializer)
@@ -146,7 +146,7 @@ namespace Serialization.CodeGenerators
                         continue;
                     }
 
-                    if (property.IsArray)
+                    if (property.IsArray && !property.HasCustomSerializer)
                     {
                         m_Code.Assignement(property.ValueDotName, string.Format("br.ReadBytes({0})", "br.Read7BitEncodedInt()"));
                         continue;
@@ -163,14 +163,14 @@ namespace Serialization.CodeGenerators
                     throw new NotSupportedException("Can not deserialize the value " + property.Name + " with dynamic length");
                 }
 
-                if (property.IsString)
+                if (property.IsString && !property.HasCustomSerializer)
                 {
                     // The zero padding of a short string's slot is dropped.
                     m_Code.Assignement(property.ValueDotName, string.Format("encoding.GetString(br.ReadBytes({0})).TrimEnd('\\0')", property.FixedLength));
                     continue;
                 }
 
-                if (property.IsArray)
+                if (property.IsArray && !property.HasCustomSerializer)
                 {
                     m_Code.Assignement(property.ValueDotName, string.Format("br.ReadBytes({0})", property.FixedLength));
                     continue;
