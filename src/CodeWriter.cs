@@ -32,10 +32,11 @@ namespace Serialization
         }
 
         /// <summary>
-        /// Leaves the builder null, so any write through this instance throws.
+        /// Starts a bare fragment: no header, usings or type declaration.
         /// </summary>
         public CodeWriter(string className)
         {
+            m_Code = new StringBuilder();
             m_Name = className;
         }
 
