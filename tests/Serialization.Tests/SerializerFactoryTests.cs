@@ -52,22 +52,22 @@ namespace Serialization.Tests
             Assert.True(read.Paid);
             Assert.Equal("hi", read.Note);
             Assert.Equal(new byte[] { 1, 2 }, read.Data);
-            Assert.Equal(new byte[] { 7, 0, 0 }, read.Tag);
-            Assert.Equal("AB", read.Code);
             Assert.Equal(5, read.Skipped);
             Assert.Equal(6, read.Unmarked);
         }
 
         [Fact]
-        public void FixedSlot_CutsLongerValues()
+        public void FixedSlot_PadsShorterAndCutsLongerValues()
         {
             var serializer = s_Factory.GetBinarySerializer<Order>();
-            var order = new Order { Note = "", Data = new byte[0], Tag = new byte[] { 1, 2, 3, 4, 5 }, Code = "ABCDEFGHIJ" };
-
-            byte[] bytes = serializer.Serialize(order);
             var read = new Order();
-            serializer.Deserialize(read, bytes);
 
+            serializer.Deserialize(read, serializer.Serialize(new Order { Note = "", Data = new byte[0], Tag = new byte[] { 7 }, Code = "AB" }));
+            Assert.Equal(new byte[] { 7, 0, 0 }, read.Tag);
+            Assert.Equal("AB", read.Code);
+
+            byte[] bytes = serializer.Serialize(new Order { Note = "", Data = new byte[0], Tag = new byte[] { 1, 2, 3, 4, 5 }, Code = "ABCDEFGHIJ" });
+            serializer.Deserialize(read, bytes);
             Assert.Equal(20, bytes.Length);
             Assert.Equal(new byte[] { 1, 2, 3 }, read.Tag);
             Assert.Equal("ABCDEFGH", read.Code);
