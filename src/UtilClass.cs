@@ -18,7 +18,7 @@ public static class Util
 
     public static int Get7BitEncodedSize(int length)
     {
-        if (length >= FIVE_BYTES_ENCODED)
+        if (length < 0 || length >= FIVE_BYTES_ENCODED)
             return 5;
         if (length >= FOUR_BYTES_ENCODED)
             return 4;
