@@ -49,11 +49,10 @@ namespace Serialization.Compiler
             m_CompilerParameters.TreatWarningsAsErrors = false;
             m_CompilerParameters.WarningLevel = 0;
             CompilerResults results = codeProvider.CompileAssemblyFromSource(m_CompilerParameters,  m_Source.ToArray());
-            // Only the first error is printed; with any error, CompiledAssembly is not usable and
-            // the caller fails later.
-            if (results.Errors.Count > 0)
+            // Every error and warning is printed; with any error, CompiledAssembly is not usable
+            // and the caller fails later.
+            foreach (CompilerError error in results.Errors)
             {
-                CompilerError error = results.Errors[0];
                 Console.WriteLine(error.IsWarning + "_" + error.Line + "_" + error.ErrorText + "_" + error.Column);
             }
             return results.CompiledAssembly;
