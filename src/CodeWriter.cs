@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -107,11 +108,11 @@ namespace Serialization
         }
 
         /// <summary>
-        /// Value is written with ToString, so numbers go into the source as literals.
+        /// Value is written with the invariant culture, so numbers go into the source as literals.
         /// </summary>
         public void Assignement(string variable, object value)
         {
-            WriteFormat("{0} = {1};", variable, value.ToString());
+            WriteFormat("{0} = {1};", variable, Convert.ToString(value, CultureInfo.InvariantCulture));
         }
 
         public void For(string start, string comparisson, string nextValue)
@@ -123,7 +124,7 @@ namespace Serialization
         {
             // Arguments are joined as raw text; string arguments must already be valid C#
             // expressions.
-            WriteFormat("{0}({1});", method, string.Join(",", parameters));
+            WriteFormat("{0}({1});", method, string.Join(",", parameters.Select(parameter => Convert.ToString(parameter, CultureInfo.InvariantCulture))));
         }
 
         public void Add(string value, string amount)
