@@ -25,10 +25,11 @@ namespace Serialization
         public bool IsString { get { return Type.Name.ToLower().Contains("string"); } }
         public bool IsArray { get { return Type.Name.ToLower().Contains("byte[]"); } }
         /// <summary>
-        /// Temp names carry the property name so locals in one generated method stay unique.
+        /// Names of the locals holding the bytes and the length prefix; they carry the property name
+        /// so locals in one generated method stay unique.
         /// </summary>
-        public string TempName1 { get { return "_temp1" + m_Property.Name; } }
-        public string TempName2{ get { return "_temp2" + m_Property.Name; } }
+        public string BytesName { get { return "_bytes" + m_Property.Name; } }
+        public string LengthPrefixName { get { return "_lengthPrefix" + m_Property.Name; } }
 
         public bool HasDynamicLength { get { return m_Attribute.DynamicLength; } }
         public int FixedLength { get { return m_Attribute.FixedLength; } }

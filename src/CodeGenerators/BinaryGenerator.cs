@@ -45,22 +45,22 @@ namespace Serialization.CodeGenerators
                 // Strings with a custom serializer skip plain encoding, because the custom method
                 // produces their bytes instead.
                 if (property.IsString && !property.HasCustomSerializer)
-                    m_Code.Assignement("byte[] " + property.TempName1, string.Format("encoding.GetBytes({0})", property.ValueDotName));
+                    m_Code.Assignement("byte[] " + property.BytesName, string.Format("encoding.GetBytes({0})", property.ValueDotName));
 
                 if (property.IsArray && !property.HasCustomSerializer)
-                    m_Code.Assignement("byte[] " + property.TempName1, property.ValueDotName);
+                    m_Code.Assignement("byte[] " + property.BytesName, property.ValueDotName);
 
                 if (property.HasCustomSerializer)
-                    m_Code.Assignement("byte[] " + property.TempName1, property.CustomSerializerMethod + "(" + property.ValueDotName + ")");
+                    m_Code.Assignement("byte[] " + property.BytesName, property.CustomSerializerMethod + "(" + property.ValueDotName + ")");
 
                 if (property.HasDynamicLength)
                 {
                     // The length prefix is built ahead of writing so its byte count can go into
                     // the total; a 200-byte payload gives a 2-byte prefix.
-                    m_Code.Assignement("byte[] " + property.TempName2, string.Format("Util.Get7BitEncodedFromInt({0})", property.TempName1 + ".Length"));
+                    m_Code.Assignement("byte[] " + property.LengthPrefixName, string.Format("Util.Get7BitEncodedFromInt({0})", property.BytesName + ".Length"));
 
-                    m_Code.Add("length", property.TempName1 + ".Length");
-                    m_Code.Add("length", property.TempName2 + ".Length");
+                    m_Code.Add("length", property.BytesName + ".Length");
+                    m_Code.Add("length", property.LengthPrefixName + ".Length");
                 }
             }
 
@@ -78,20 +78,20 @@ namespace Serialization.CodeGenerators
 
                 if (property.HasDynamicLength)
                 {
-                    m_Code.Invoke("bw.Write", property.TempName2);
+                    m_Code.Invoke("bw.Write", property.LengthPrefixName);
                 }
 
                 if (property.IsArray || property.IsString || property.HasCustomSerializer)
                 {
                     if (property.HasDynamicLength)
                     {
-                        m_Code.Invoke("bw.Write", property.TempName1);
+                        m_Code.Invoke("bw.Write", property.BytesName);
                     }
                     else
                     {
                         // Longer data is cut to FixedLength; shorter data leaves the rest of the
                         // slot as zero bytes from the stream's padding.
-                        m_Code.Invoke("bw.Write", property.TempName1, 0, "Math.Min(" + property.FixedLength + ", " + property.TempName1 + ".Length)");
+                        m_Code.Invoke("bw.Write", property.BytesName, 0, "Math.Min(" + property.FixedLength + ", " + property.BytesName + ".Length)");
                     }
 
                     if (!property.HasDynamicLength)
