@@ -171,9 +171,9 @@ namespace Serialization
             {
                 foreach (Type type in assembly.GetTypes())
                 {
-                    var elementAttribute = type.GetCustomAttribute<SerializableObjectAttribute>();
+                    var objectAttribute = type.GetCustomAttribute<SerializableObjectAttribute>();
 
-                    if (elementAttribute == null)
+                    if (objectAttribute == null)
                         continue;
 
                     CodeWriter writer = m_Language.CreateCodeGenerator().GenerateCode(type, CachedTypes.GetCachedProperties(type));
