@@ -31,29 +31,29 @@ public static class Util
 
     public static byte[] Get7BitEncodedFromInt(int value)
     {
-        uint num;
+        uint remaining;
         byte[] buffer = new byte[Get7BitEncodedSize(value)];
         int index = 0;
-        for (num = (uint)value; num >= 128u; num >>= 7)
+        for (remaining = (uint)value; remaining >= 128u; remaining >>= 7)
         {
-            buffer[index++] = ((byte)(num | 128u));
+            buffer[index++] = (byte)(remaining | 128u);
         }
-        buffer[index++] = ((byte)num);
+        buffer[index++] = (byte)remaining;
         return buffer;
     }
 
     public static int Read7BitEncodedInt(this BinaryReader br)
     {
-        int num = 0;
-        int num2 = 0;
-        while (num2 != 35)
+        int value = 0;
+        int shift = 0;
+        while (shift != 35)
         {
             byte b = br.ReadByte();
-            num |= (int)(b & 127) << num2;
-            num2 += 7;
+            value |= (b & 127) << shift;
+            shift += 7;
             if ((b & 128) == 0)
             {
-                return num;
+                return value;
             }
         }
         throw new FormatException(""Can not read 7 Bit encoded int near offset "" + br.BaseStream.Position);
