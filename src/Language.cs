@@ -1,6 +1,4 @@
 using Serialization.Languages;
-using System.Security;
-using System.Security.Policy;
 
 namespace Serialization
 {
